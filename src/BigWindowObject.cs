@@ -38,6 +38,8 @@ public class BigWindowObject : MonoBehaviour
     }
     void Start()
     {
+        EnvironmentSetting.Init();
+        MoveWindow();
         GetDisplayInfo();
     }
 

@@ -4,7 +4,7 @@ using System;
 
 public class MqttHelper : MonoBehaviour
 {
-    string host = "tcp://203.0.113.10:1883";
+    public string host = "tcp://203.0.113.10:1883";
     string user = "<MQTT_USER>";
     string pwd = "<MQTT_PASSWORD>";
     IMqtt _client;
