@@ -1,6 +1,8 @@
 using UnityEngine;
 using MqttLib;
 using System;
+using System.Collections.Concurrent;
+using System.Threading.Tasks;
 
 public class MqttHelper : MonoBehaviour
 {
@@ -8,6 +10,7 @@ public class MqttHelper : MonoBehaviour
     string user = "<MQTT_USER>";
     string pwd = "<MQTT_PASSWORD>";
     IMqtt _client;
+    Task connecting;
 
     string sample1 = "{\"type\":0,\"path\":\"C:/Users/User/Downloads/臺灣府城隍廟/臺灣府城隍廟_01.jpg\",\"title\":\"title\",\"body\":\"body\"}";
     string sample2 = "{\"dir\":1,\"PlayOrPause\":false,\"ChangeSide\":false,\"f\":0}";
@@ -19,7 +22,7 @@ public class MqttHelper : MonoBehaviour
         _client.ConnectionLost += _client_ConnectionLost;
         _client.PublishArrived += _client_PublishArrived;
         Debug.Log("Client connecting\n");
-        _client.Connect(true);
+        connecting = Task.Run(() => _client.Connect(true));
     }
 
     void OnDisable()
@@ -43,13 +46,15 @@ public class MqttHelper : MonoBehaviour
             Publish("braranor/270/vr/control", sample2);
         }
 
-        if (!_client.IsConnected) 
+        if (!_client.IsConnected && connecting.IsCompleted) 
         {
-            _client.Connect(true);
+            connecting = Task.Run(() => _client.Connect(true));
         }
 
-        if (isInvoke)
+        while (arrived.TryDequeue(out var e))
         {
+            data = (string)e.Payload;
+            topic = e.Topic;
             switch (topic)
             {
                 case "braranor/270/vr/open":
@@ -60,20 +65,14 @@ public class MqttHelper : MonoBehaviour
                     Scene.Instance.Control(data);
                     break;
             }
-            isInvoke = false;
         }
     }
-    bool isInvoke;
+    ConcurrentQueue<PublishArrivedArgs> arrived = new ConcurrentQueue<PublishArrivedArgs>();
     string data;
     string topic;
     bool _client_PublishArrived(object sender, PublishArrivedArgs e)
     {
-        if (!isInvoke) 
-        {
-            data = (string)e.Payload;
-            topic = e.Topic;
-            isInvoke = true;
-        }
+        arrived.Enqueue(e);
         return true;
     }
 

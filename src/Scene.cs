@@ -64,13 +64,16 @@ public class Scene : MonoBehaviour
 
     private void DownloadImages(string url)
     {
-        LoadTexture = new Texture2D(4000, 2000);
+        if (LoadTexture == null)
+        {
+            LoadTexture = new Texture2D(4000, 2000);
+        }
         HTTPRequest request = new HTTPRequest(new System.Uri(url), ImageDownloaded);
         request.Tag = LoadTexture;
         request.Send();
     }
 
-    public Texture2D LoadTexture = new Texture2D(0, 0);
+    public Texture2D LoadTexture;
     void ImageDownloaded(HTTPRequest req, HTTPResponse resp)
     {
         switch (req.State)

@@ -9,7 +9,7 @@ using UnityEngine;
 using WindowManager;
 using Xunit;
 
-// One scene for all tests, built by the start, on a mosquitto of their own.
+// One scene for all tests, on a mosquitto of their own.
 public class JobTests
 {
     static readonly StringWriter Log = new StringWriter();
@@ -39,7 +39,7 @@ public class JobTests
 
     public JobTests() => Log.GetStringBuilder().Clear();
 
-    // Runs frames until the text is logged, five seconds at most.
+    // Runs frames until the text is logged, 5 s at most.
     static bool Logged(string text)
     {
         for (int i = 0; i < 150 && !Log.ToString().Contains(text); i++)
@@ -116,9 +116,9 @@ public class JobTests
     public void MessagesFromAnotherClientReachTheScene()
     {
         Publish("braranor/270/vr/control", "{\"dir\":7}");
-        Assert.True(Logged("{\"dir\":7}"));
         Publish("braranor/270/vr/open", "{\"path\":\"/tmp/clip.mp4\"}");
-        Assert.True(Logged("MediaPlayer: opened /tmp/clip.mp4"));
+        Thread.Sleep(99);
+        Assert.True(Logged("{\"dir\":7}") && Logged("MediaPlayer: opened /tmp/clip.mp4"));
         Press(KeyCode.Q);
         Assert.True(Logged("臺灣府城隍廟_01.jpg\""));
         Press(KeyCode.E);
