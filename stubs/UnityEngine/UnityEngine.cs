@@ -81,12 +81,11 @@ namespace UnityEngine
     {
         public int width = width, height = height;
 
-        public bool LoadImage(byte[] data)
+        public void LoadImage(byte[] data)
         {
             ImageInfo? info = ImageInfo.FromStream(new MemoryStream(data));
             width = info?.Width ?? width;
             height = info?.Height ?? height;
-            return info != null;
         }
     }
 
