@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
-using WindowManager;
+using static WindowManager.WindowsAPI;
 using Xunit;
 
 // One scene for all tests, on a mosquitto of their own.
@@ -18,7 +18,7 @@ public class JobTests
     static Scene Scene => Scene.Instance;
 
     [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
-    [DllImport("shell32.dll")] static extern int SHAppBarMessage(uint message, IntPtr data);
+    [DllImport("shell32.dll")] static extern AppBarStates SHAppBarMessage(uint message, IntPtr data);
     [DllImport("user32.dll")] static extern bool GetWindowRect(IntPtr window, int[] rect);
     [DllImport("user32.dll")] static extern bool IsIconic(IntPtr window);
 
@@ -60,12 +60,12 @@ public class JobTests
 
     static bool CursorShown()
     {
-        bool shown = WindowsAPI.ShowCursor(true) > 0;
-        WindowsAPI.ShowCursor(false);
+        bool shown = ShowCursor(true) > 0;
+        ShowCursor(false);
         return shown;
     }
 
-    static int Taskbar() => SHAppBarMessage(4, IntPtr.Zero); // ABM_GETSTATE
+    static AppBarStates Taskbar() => SHAppBarMessage(4, IntPtr.Zero); // ABM_GETSTATE
 
     [Fact]
     public void SettingsAreWrittenLoadedAndSaved()
@@ -91,7 +91,7 @@ public class JobTests
         int[] rect = new int[4];
         GetWindowRect(IntPtr.Zero, rect);
         Assert.Equal(new[] { 10, 20, 810, 620 }, rect);
-        Assert.Equal(1, Taskbar());
+        Assert.Equal(AppBarStates.AutoHide, Taskbar());
         Assert.False(CursorShown());
         Assert.Contains("Display[1] \\\\.\\DISPLAY2 0 (1920, 0) 1280 x 1024", Log.ToString());
     }
@@ -103,11 +103,11 @@ public class JobTests
         Press(KeyCode.F12);
         Assert.NotEqual(shown, CursorShown());
         Press(KeyCode.Escape);
-        Assert.True(Taskbar() == 2 && CursorShown() && Application.isQuitting);
+        Assert.True(Taskbar() == AppBarStates.AlwaysOnTop && CursorShown() && Application.isQuitting);
         Player.Send("OnApplicationFocus", true);
-        Assert.Equal(1, Taskbar());
+        Assert.Equal(AppBarStates.AutoHide, Taskbar());
         Press(KeyCode.F11);
-        Assert.True(IsIconic(IntPtr.Zero) && Taskbar() == 2 && CursorShown());
+        Assert.True(IsIconic(IntPtr.Zero) && Taskbar() == AppBarStates.AlwaysOnTop && CursorShown());
         Press(KeyCode.F12);
         Assert.False(CursorShown());
     }
