@@ -10,7 +10,7 @@ using static WindowManager.WindowsAPI;
 using Xunit;
 
 // One scene for all tests, on a mosquitto of their own.
-public class JobTests
+public class ViewerTests
 {
     static readonly StringWriter Log = new StringWriter();
     static readonly int Port;
@@ -22,7 +22,7 @@ public class JobTests
     [DllImport("user32.dll")] static extern bool GetWindowRect(IntPtr window, int[] rect);
     [DllImport("user32.dll")] static extern bool IsIconic(IntPtr window);
 
-    static JobTests()
+    static ViewerTests()
     {
         setenv("WIN32_DISPLAYS", "1920x1080+0+0,1280x1024+1920+0", 1);
         Application.dataPath = Directory.CreateTempSubdirectory().FullName;
@@ -37,7 +37,7 @@ public class JobTests
         Logged("Client connected");
     }
 
-    public JobTests() => Log.GetStringBuilder().Clear();
+    public ViewerTests() => Log.GetStringBuilder().Clear();
 
     // Runs frames until the text is logged, 5 s at most.
     static bool Logged(string text)
